@@ -1,0 +1,536 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BetFair_Traders;
+using ObdeRix;
+using DataTypes;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static ObdeRix.MyBetsPage;
+
+namespace ObdeRix.ModalPages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Highlights : ContentPage
+    {
+        List<MarketCatalogueL> markets;
+        double priceLabelHeight = 20;
+        double priceFontSize = 11;
+        double width;
+        double height;
+        bool IsTimerStarted = false;
+
+
+        string backColor = "#72bbef", layColor = "#faa9ba";
+
+        List<MarketRunnerControl> _runnerControls = new List<MarketRunnerControl>();
+
+
+
+        public Highlights()
+        {
+            InitializeComponent();
+            SetValue(NavigationPage.HasNavigationBarProperty, false);
+            LoadMarkets();
+        }
+
+        bool ReloadHighlights()
+        {
+            LoadMarkets();
+            return true;
+        }
+
+        public async Task LoadMarkets()
+        {
+            markets = await globals.api.ListHighlights();
+            if (markets == null)
+                return;
+            markets = markets.OrderByDescending(x => x.TotalMatched).ToList();
+            renderPortraitNew();
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height); //must be called
+            if (markets == null)
+                return;
+            if (this.width != width || this.height != height)
+            {
+                this.width = width;
+                this.height = height;
+                renderPortraitNew();
+            }
+        }
+
+
+        void SetupGrids()
+        {
+            height = Height;
+            width = Width;
+
+            var BackLayWidth = width * 0.14;
+            var RunnerWidth = width * 0.16 - 15;
+
+            gridTennis.Children.Clear();
+            gridSoccer.Children.Clear();
+            gridCricket.Children.Clear();
+
+            gridTennis.ColumnDefinitions.Clear();
+            gridSoccer.ColumnDefinitions.Clear();
+            gridCricket.ColumnDefinitions.Clear();
+
+            gridTennis.RowDefinitions.Clear();
+            gridSoccer.RowDefinitions.Clear();
+            gridCricket.RowDefinitions.Clear();
+
+            gridTennis.ColumnDefinitions.Add(new ColumnDefinition() { Width = RunnerWidth });
+            gridSoccer.ColumnDefinitions.Add(new ColumnDefinition() { Width = RunnerWidth });
+            gridCricket.ColumnDefinitions.Add(new ColumnDefinition() { Width = RunnerWidth });
+            for (int i = 0; i < 6; i++)
+            {
+                gridTennis.ColumnDefinitions.Add(new ColumnDefinition() { Width = BackLayWidth  });
+                gridSoccer.ColumnDefinitions.Add(new ColumnDefinition() { Width = BackLayWidth });
+                gridCricket.ColumnDefinitions.Add(new ColumnDefinition() { Width = BackLayWidth });
+            }
+
+            for (int i = 0; i < 10; i++)
+            {
+                gridTennis.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+                gridSoccer.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+                gridCricket.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+            }
+
+        }
+        void renderPortraitNew()
+        {
+            SetupGrids();
+
+            Grid grid = null;
+            var index = 0;
+            var soccerIndex = 0;
+            var tennisIndex = 0;
+            var cricketIndex = 0;
+
+            _runnerControls.Clear();
+
+            foreach (var m in markets)
+            {
+
+                switch (m.EventType.Id)
+                {
+                    case "1":
+                        grid = gridSoccer;
+                        index = soccerIndex;
+                        soccerIndex += 2;
+                        break;
+                    
+                    case "2":
+                        grid = gridTennis;
+                        index = tennisIndex;
+                        tennisIndex += 2;
+                        break;
+                    
+                    case "4":
+                        grid = gridCricket;
+                        index = cricketIndex;
+                        cricketIndex += 2;
+                        break;
+                }
+
+                var mobj = new MarketRunnerControl
+                {
+                    MarketId = m.MarketId,
+                    RunnerName = m.Event.Name
+                };
+                _runnerControls.Add(mobj);
+                //Label MarketName
+                Label crossName = CreateMarketLabel(m.MarketId, m.Event.Name);
+                grid.Children.Add(crossName, 0, (int)(index));
+                Grid.SetColumnSpan(crossName, 7);
+
+                grid.Children.Add(createRunnerView(1, Side.BACK), 1, (int)(index + 1));
+                grid.Children.Add(createRunnerView(1, Side.LAY), 2, (int)(index + 1));
+                grid.Children.Add(createRunnerView(3, Side.BACK), 3, (int)(index + 1));
+                grid.Children.Add(createRunnerView(3, Side.LAY), 4, (int)(index + 1));
+                grid.Children.Add(createRunnerView(2, Side.BACK), 5, (int)(index + 1));
+                grid.Children.Add(createRunnerView(2, Side.LAY), 6, (int)(index + 1));
+
+            }
+
+            if (!IsTimerStarted)
+            {
+                IsTimerStarted = true;
+                Refresh();
+            }
+        }
+
+        void Refresh()
+        {
+            //start timer...
+            Device.StartTimer(TimeSpan.FromSeconds(5), () =>
+            {
+                return RefreshMarketBook();
+            });
+
+            Device.StartTimer(TimeSpan.FromMinutes(2), () =>
+            {
+                return ReloadHighlights();
+            });
+        }
+
+        bool RefreshMarketBook()
+        {
+            if (globals.user == null)
+                return false;
+
+            var MarketIds = markets.Select(x => x.MarketId).ToList();
+            if (MarketIds != null && MarketIds.Count > 0)
+            {
+                ListMarketBooks(MarketIds);
+                return true;
+            }
+            return false;
+        }
+
+        async void ListMarketBooks(List<string> MarketIds)
+        {
+            try
+            {
+                var MarketBooks = await globals.api.ListMarketBooks(MarketIds);
+                if (MarketBooks == null || MarketBooks.Count <= 0)
+                    return;
+                RenderMarketPrices(MarketBooks);
+            }
+            catch { }
+
+        }
+
+        void RenderMarketPrices(List<MarketBook> MarketBooks)
+        {
+            foreach (var book in MarketBooks)
+            {
+                var mcntrl = _runnerControls.Find(x => x.MarketId.ToString() == book.MarketId);
+                if (mcntrl == null)
+                    return;
+                try
+                {
+                    var runner_1 = book.Runners[0];
+                    mcntrl.BackPrice.Text = runner_1.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    mcntrl.LayPrice.Text = runner_1.ExchangePrices.AvailableToLay[0].Price.ToString();
+                }
+                catch { }
+
+                try
+                {
+                    var runner_2 = book.Runners[1];
+                    mcntrl.Back2Price.Text = runner_2.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    mcntrl.Lay2Price.Text = runner_2.ExchangePrices.AvailableToLay[0].Price.ToString();
+                }
+                catch { }
+
+                try
+                {
+                    var runner_3 = book.Runners[2];
+                    mcntrl.Back3Price.Text = runner_3.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    mcntrl.Lay3Price.Text = runner_3.ExchangePrices.AvailableToLay[0].Price.ToString();
+                }
+                catch { }
+            }
+        }
+
+        SmallButton CreateMarketButton(string MarketId, string MarketName)
+        {
+            var crossName = new SmallButton
+            {
+                Text = MarketName,
+                TextColor = Color.FromHex("#000"),
+                BackgroundColor = Color.Transparent
+            };
+            crossName.ClassId = MarketId;
+            crossName.FontSize = 12;
+            crossName.FontAttributes = FontAttributes.Bold;
+            crossName.FontFamily = "Times New Roman";
+            crossName.Clicked += RunnerName_Clicked;
+            return crossName;
+        }
+
+        async void RunnerName_Clicked(object sender, EventArgs e)
+        {
+            string MarketId = (sender as Button).ClassId.ToString();
+            await Navigation.PushAsync(new MarketPage(MarketId, "0"));
+        }
+
+        Label CreateMarketLabel(string MarketId, string MarketName)
+        {
+            var crossName = new Label
+            {
+                Text = MarketName
+            };
+            crossName.ClassId = MarketId;
+            crossName.TextColor = Color.FromHex("#000");
+            crossName.BackgroundColor = Color.White;
+            crossName.VerticalTextAlignment = TextAlignment.Start;
+            crossName.FontSize = 13;
+            crossName.FontAttributes = FontAttributes.Bold;
+            crossName.VerticalOptions = LayoutOptions.End;
+            crossName.FontFamily = "Times New Roman";
+            crossName.GestureRecognizers.Add(new TapGestureRecognizer()
+            {
+                Command = new Command(() => Runner_Clicked(MarketId))
+            });
+            return crossName;
+        }
+
+        async void Runner_Clicked(string MarketId)
+        {
+            try
+            {
+                await Navigation.PushAsync(new MarketPage(MarketId, "0"));
+            }
+            catch
+            {
+
+            }
+        }
+
+        StackLayout createRunnerStack(string marketName)
+        {
+
+            var crossStack = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = Color.White,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Orientation = StackOrientation.Vertical
+            };
+
+            var crossName = new Label
+            {
+                Text = marketName,
+                TextColor = Color.FromHex("#000"),
+                BackgroundColor = Color.White,
+                VerticalTextAlignment = TextAlignment.Start,
+                FontSize = 14,
+                FontAttributes = FontAttributes.Bold,
+                VerticalOptions = LayoutOptions.End,
+                FontFamily = "Times New Roman"
+            };
+
+            var crossNameFrame = new Frame();
+            crossNameFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
+            crossNameFrame.Content = crossName;
+            crossNameFrame.HasShadow = false;
+            crossNameFrame.OutlineColor = Color.FromHex("#000");
+
+            var runnerPosition = new Label
+            {
+                Text = "",
+                TextColor = Color.Green,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+
+            var runnerPosition2 = new Label
+            {
+                Text = "",
+                TextColor = Color.Red,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+
+            var posSeparator = new Label
+            {
+                Text = " / ",
+                TextColor = Color.Black,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center,
+                IsVisible = false
+            };
+
+            MarketRunnerControl mobj = new MarketRunnerControl();
+            mobj.Position = runnerPosition;
+            mobj.Position2 = runnerPosition2;
+            mobj.Runner = crossName;
+            mobj.PosSeparator = posSeparator;
+
+            SmallButton tv = new SmallButton
+            {
+                Text = "Book",
+                FontSize = 10,
+                TextColor = Color.FromHex("#FFF"),
+                BackgroundColor = Color.Transparent,
+                HeightRequest = 11,
+                WidthRequest = 65,
+                CornerRadius = 0,
+                BorderColor = Color.Black,
+                BorderWidth = 1,
+                FontFamily = "Times New Roman"
+            };
+
+            tv.ClassId = mobj.MarketId;
+
+
+            StackLayout stack = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = Color.White,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Orientation = StackOrientation.Horizontal
+            };
+
+            stack.Children.Add(runnerPosition);
+            stack.Children.Add(posSeparator);
+            stack.Children.Add(runnerPosition2);
+
+            crossStack.Children.Add(crossName);
+            crossStack.Children.Add(stack);
+
+            return crossStack;
+        }
+
+        StackLayout createRunnerStack(RunnerDescription runner, string cloth_number)
+        {
+
+            var crossStack = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = Color.White,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Orientation = StackOrientation.Vertical
+            };
+
+            var crossName = new Label
+            {
+                Text = string.Format("{0} {1}", cloth_number, runner.RunnerName),
+                TextColor = Color.FromHex("#000"),
+                BackgroundColor = Color.White,
+                VerticalTextAlignment = TextAlignment.Start,
+                FontSize = 14,
+                FontAttributes = FontAttributes.Bold,
+                VerticalOptions = LayoutOptions.End,
+                FontFamily = "Times New Roman"
+            };
+
+            crossName.ClassId = runner.SelectionId.ToString();
+
+            var crossNameFrame = new Frame();
+            crossNameFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
+            crossNameFrame.Content = crossName;
+            crossNameFrame.HasShadow = false;
+            crossNameFrame.OutlineColor = Color.FromHex("#000");
+
+            var runnerPosition = new Label
+            {
+                Text = "",
+                TextColor = Color.Green,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+
+            var runnerPosition2 = new Label
+            {
+                Text = "",
+                TextColor = Color.Red,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+
+            var posSeparator = new Label
+            {
+                Text = " / ",
+                TextColor = Color.Black,
+                BackgroundColor = Color.White,
+                FontSize = 11,
+                VerticalTextAlignment = TextAlignment.Center,
+                IsVisible = false
+            };
+
+            StackLayout stack = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = Color.White,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Orientation = StackOrientation.Horizontal
+            };
+
+            stack.Children.Add(runnerPosition);
+            stack.Children.Add(posSeparator);
+            stack.Children.Add(runnerPosition2);
+
+            crossStack.Children.Add(crossName);
+
+            return crossStack;
+        }
+
+        StackLayout createRunnerView(int index, Side side)
+        {
+            var runnerview = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = side == Side.BACK ? Color.FromHex(backColor) : Color.FromHex(layColor),
+                Orientation = StackOrientation.Vertical
+            };
+
+            runnerview.Children.Add(createPriceCtrl(index, side));
+
+            return runnerview;
+        }
+
+        Button createPriceCtrl(int index, Side side)
+        {
+            MarketRunnerControl obj = null;
+            obj = _runnerControls[_runnerControls.Count - 1];
+
+            var PricePositionStack = new SmallButton
+            {
+                Text = string.Empty,
+                BackgroundColor = Color.Transparent,
+                TextColor = Color.FromHex("#000"),
+                HeightRequest = priceLabelHeight,
+                FontSize = priceFontSize,
+                ClassId = obj.MarketId,
+                CornerRadius = 0,
+                VerticalOptions = LayoutOptions.Start
+            };
+
+            if (side == Side.BACK)
+            {
+                switch (index)
+                {
+                    case 1:
+                        obj.BackPrice = PricePositionStack;
+                        break;
+                    case 2:
+                        obj.Back2Price = PricePositionStack;
+                        break;
+                    case 3:
+                        obj.Back3Price = PricePositionStack;
+                        break;
+                }
+            }
+            else
+            {
+                switch (index)
+                {
+                    case 1:
+                        obj.LayPrice = PricePositionStack;
+                        break;
+                    case 2:
+                        obj.Lay2Price = PricePositionStack;
+                        break;
+                    case 3:
+                        obj.Lay3Price = PricePositionStack;
+                        break;
+                }
+            }
+
+            return PricePositionStack;
+        }
+    }
+}
