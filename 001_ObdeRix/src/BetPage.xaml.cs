@@ -262,7 +262,7 @@ namespace ObdeRix
             
             try
             {
-                PlaceExecutionReport placeOrderResponse = await globals.api.PlaceOrder(placeOrderRequest);
+                PlaceInstructionReport placeOrderResponse = await globals.api.PlaceOrder(placeOrderRequest);
 
                 if (placeOrderResponse == null)
                 {

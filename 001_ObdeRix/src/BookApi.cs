@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using DataTypes;
 using System.Net;
 using DataTypes.Entities;
-using DataTypes.Enums;
 using Xamarin.Forms;
 using ObdeRix.Classes;
 
@@ -26,7 +25,7 @@ namespace ObdeRix
         /// <summary>
         /// exchangeId and the debug flag pick the base address through ExchangeSelector.
         /// </summary>
-        public BookApi(string exchangeId, bool DebugMode)
+        public BookApi(string exchangeId, bool DebugMode = false)
         {
             // This must run before the url is built, because the selector call reads debugMode.
             this.debugMode = DebugMode;

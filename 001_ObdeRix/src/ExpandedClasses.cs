@@ -7,7 +7,6 @@ using Xamarin.Auth;
 using Plugin.SimpleAudioPlayer;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
-using ObdeRix.Helper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;

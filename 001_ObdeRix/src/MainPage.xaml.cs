@@ -485,13 +485,4 @@ namespace ObdeRix
             await Navigation.PushModalAsync(vedio);
         }
     }
-
-    class SmallButton : Button
-    {
-        public SmallButton()
-        {
-
-
-        }
-    }
 }

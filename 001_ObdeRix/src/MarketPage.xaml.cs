@@ -1,5 +1,4 @@
 using ObdeRix.Classes;
-using ObdeRix.Controls;
 using ObdeRix.Enums;
 using DataTypes;
 using DataTypes.Entities;
@@ -10,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 

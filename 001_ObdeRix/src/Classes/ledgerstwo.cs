@@ -1,4 +1,3 @@
-using ObdeRix.Models;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BetFair_Traders;
 using ObdeRix;
 using DataTypes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static ObdeRix.MyBetsPage;
 
 namespace ObdeRix.ModalPages
 {

@@ -46,12 +46,12 @@ namespace ObdeRix.ModalPages
         {
             if (e == null) return;
 
-            var item = (Classes.SHUsersList)e.Item;
+            var item = (SHUsersList)e.Item;
 
             RenderUserProfile(item);
         }
 
-        private async void RenderUserProfile(Classes.SHUsersList shUser)
+        private async void RenderUserProfile(SHUsersList shUser)
         {
             RcpUserProfile profile = new RcpUserProfile(shUser);
 

@@ -1,0 +1,18 @@
+namespace ObdeRix.Enums
+{
+    public enum MarketStatus
+    {
+        INACTIVE,
+        OPEN,
+        SUSPENDED,
+        CLOSED
+    }
+
+    public enum RunnerStatus
+    {
+        ACTIVE,
+        WINNER,
+        LOSER,
+        REMOVED
+    }
+}
