@@ -18,6 +18,7 @@ namespace ObdeRix.Droid
 	[Activity(
 		Label = "ObdeRix",
 		Icon = "@drawable/icon",
+		MainLauncher = true,
 		ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
 	public class MainActivity : FormsApplicationActivity
 	{
