@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Android;
+using ExchangeServer;
+using Microsoft.AspNetCore.Builder;
+
+namespace ObdeRix.Tests
+{
+    /// <summary>
+    /// The exchange stand-in on a free loopback port, fresh from its seed, and the app launched
+    /// through the phone stand-in, pointed at it; everything the program prints is kept.
+    /// </summary>
+    public sealed class PhoneSession : IDisposable
+    {
+        static readonly string dataHome = Directory.CreateTempSubdirectory("obderix").FullName;
+        readonly WebApplication server;
+        readonly StringWriter output = new StringWriter();
+        public readonly Exchange Exchange;
+        public string Screen;
+
+        public PhoneSession()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            server = Server.Start(0, out Exchange);
+            HttpClient.DefaultProxy = new System.Net.WebProxy(Server.Address(server));
+            Console.SetOut(TextWriter.Synchronized(output));
+            Launch();
+        }
+
+        public string Output => output.ToString();
+
+        public string Launch() => Screen = Phone.Launch();
+
+        public string Do(params string[] commands)
+        {
+            foreach (var command in commands)
+                Screen = Phone.Do(command);
+            return Screen;
+        }
+
+        public string SignIn(string username, string password) =>
+            Do("type txtUsername " + username, "type txtPassword " + password, "tap btnLogin", "wait 1");
+
+        /// <summary>The lines of the screen between two lines that start with the given texts.</summary>
+        public string[] Lines(string from, string to = null)
+        {
+            var lines = Screen.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            var start = lines.FindIndex(l => l.StartsWith(from));
+            var end = to == null ? lines.Count : lines.FindIndex(start + 1, l => l.StartsWith(to));
+            return lines.Skip(start + 1).Take((end < 0 ? lines.Count : end) - start - 1).ToArray();
+        }
+
+        public void Dispose()
+        {
+            Phone.Do("quit");
+            server.StopAsync().Wait();
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+        }
+    }
+}
