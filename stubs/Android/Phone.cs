@@ -317,7 +317,7 @@ namespace Android
 					return;
 				case Label label:
 					var caption = label.Text ?? label.FormattedText?.ToString();
-					if (!string.IsNullOrEmpty(caption))
+					if (!string.IsNullOrWhiteSpace(caption))
 						text.AppendLine(indent + caption);
 					return;
 				case Entry entry:

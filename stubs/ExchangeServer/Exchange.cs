@@ -159,8 +159,11 @@ namespace ExchangeServer
 			};
 		}
 
-		public List<MarketWiseLiabilities> Liabilities(UserAccount user) =>
-			State.markets.Where(m => State.bets.Any(b => b.userId == user.id && b.marketId == m.id))
+		// One row per market where the user, or an account under a book or reseller account, has bets.
+		public List<MarketWiseLiabilities> Liabilities(UserAccount user)
+		{
+			var users = State.users.Where(u => u == user || (SeesOthers(user) && u.parentId == user.id)).Select(u => u.id).ToList();
+			return State.markets.Where(m => State.bets.Any(b => users.Contains(b.userId) && b.marketId == m.id))
 				.Select(m => new MarketWiseLiabilities
 				{
 					EventTypeId = m.eventTypeId,
@@ -168,8 +171,11 @@ namespace ExchangeServer
 					MarketId = m.id.Substring(2),
 					MarketName = m.eventName,
 					MarketSubName = m.marketName,
-					Liability = -Exposure(user.id, m)
+					Liability = -users.Sum(id => Exposure(id, m))
 				}).ToList();
+		}
+
+		static bool SeesOthers(UserAccount user) => user.id == 7 || user.accountType == "4" || user.accountType == "6";
 
 		#endregion
 
@@ -251,7 +257,7 @@ namespace ExchangeServer
 		// The viewer's bets on the markets, and for a book or reseller account those of the accounts under it.
 		public MatchUnMatchBets Bets(UserAccount viewer, List<string> marketIds)
 		{
-			var seesOthers = viewer.id == 7 || viewer.accountType == "4" || viewer.accountType == "6";
+			var seesOthers = SeesOthers(viewer);
 			var bets = State.bets
 				.Where(b => marketIds.Contains(b.marketId) && (b.userId == viewer.id || (seesOthers && User(b.userId)?.parentId == viewer.id)))
 				.OrderByDescending(b => b.placed).ThenByDescending(b => b.id)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -43,11 +44,29 @@ namespace ObdeRix.Tests
         public string SignIn(string username, string password) =>
             Do("type txtUsername " + username, "type txtPassword " + password, "tap btnLogin", "wait 1");
 
+        /// <summary>Places a bet at the exchange as another device of the user would.</summary>
+        public void PlaceElsewhere(string username, string marketId, long selectionId, Side side, double price, double size)
+        {
+            lock (Exchange.Gate)
+            {
+                Exchange.Place(Exchange.User(username), new ExchangePlaceInstruction
+                {
+                    marketid = marketId,
+                    placeInstructions = new List<PlaceInstruction>
+                    {
+                        new PlaceInstruction { SelectionId = selectionId, Side = side, LimitOrder = new LimitOrder { Price = price, Size = size } }
+                    }
+                });
+            }
+        }
+
         /// <summary>The lines of the screen between two lines that start with the given texts.</summary>
         public string[] Lines(string from, string to = null)
         {
-            var lines = Screen.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            var lines = Screen.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToList();
             var start = lines.FindIndex(l => l.StartsWith(from));
+            if (start < 0)
+                return new string[0];
             var end = to == null ? lines.Count : lines.FindIndex(start + 1, l => l.StartsWith(to));
             return lines.Skip(start + 1).Take((end < 0 ? lines.Count : end) - start - 1).ToArray();
         }
