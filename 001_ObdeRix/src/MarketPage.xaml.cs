@@ -832,7 +832,7 @@ namespace ObdeRix
 
 		bool refreshMarketBook()
 		{
-			if (globals.user == null)
+			if (globals.user == null && market != null)
 			{
 				showLoginPage();
 				return false;

@@ -310,7 +310,7 @@ namespace ExchangeServer
 		{
 			if (market.commentary == null || market.commentary.Count == 0)
 				return null;
-			return market.commentary[(int)(clock.Elapsed.TotalSeconds / 3) % market.commentary.Count];
+			return market.commentary[(int)(clock.Elapsed.TotalSeconds / 2) % market.commentary.Count];
 		}
 
 		public MarketData Book(UserAccount user, Market market)
