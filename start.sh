@@ -5,8 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 port="${EXCHANGE_PORT:-5080}"
-dotnet build stubs/Android/Launcher -v q -nologo >&2
-dotnet build stubs/ExchangeServer -v q -nologo >&2
+dotnet build stubs/Android/Launcher -v q -nologo -clp:ErrorsOnly >&2
+dotnet build stubs/ExchangeServer -v q -nologo -clp:ErrorsOnly >&2
 dotnet stubs/ExchangeServer/bin/Debug/net10.0/ExchangeServer.dll "$port" >&2 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
