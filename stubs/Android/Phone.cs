@@ -242,7 +242,9 @@ namespace Android
 					}
 					break;
 				case "back":
-					if (!top.SendBackButtonPressed() && app.MainPage.Navigation.ModalStack.Count == 0)
+					if (app.MainPage.Navigation.ModalStack.Count > 0)
+						top.SendBackButtonPressed();
+					else
 						app.MainPage.SendBackButtonPressed();
 					ShowTop();
 					return null;

@@ -9,16 +9,13 @@ namespace ObdeRix.Tests
 {
     public class BettingTests
     {
-        static void OpenMarket(PhoneSession phone, int sport, int eventIndex, int market) =>
-            phone.Do("tap btnCloseit", "pick listNavigation " + sport, "pick listNavigation " + eventIndex, "pick listNavigation " + market, "wait 1");
-
         [Fact]
         public void BetSlipStepsPricesAndStakes()
         {
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("punter", "punter123");
-                OpenMarket(phone, 1, 0, 0);
+                phone.OpenMarket(1, 0, 0);
 
                 var slip = phone.Do("tap 2.46");
                 Assert.StartsWith("--- BetPage ---", slip);
@@ -47,7 +44,7 @@ namespace ObdeRix.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("punter", "punter123");
-                OpenMarket(phone, 1, 0, 0);
+                phone.OpenMarket(1, 0, 0);
 
                 phone.Do("tap 2.4", "tap btnPreset3", "tap btnPlaceBet");
                 Assert.StartsWith("--- MarketPage ---", phone.Do("wait 3"));
@@ -81,7 +78,7 @@ namespace ObdeRix.Tests
             {
                 phone.PlaceElsewhere("punter", "1.300001", 42, Side.BACK, 4, 300);
                 phone.SignIn("punter", "punter123");
-                OpenMarket(phone, 0, 0, 0);
+                phone.OpenMarket(0, 0, 0);
                 phone.Do("pick listNavigation 0", "wait 3");
                 Assert.Equal(new[] { "Chelsea", "4", "300", "[x]" }, phone.Lines(" UnMatched Bets (1)", " Matched"));
 
@@ -97,7 +94,7 @@ namespace ObdeRix.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("book", "book123");
-                OpenMarket(phone, 2, 0, 0);
+                phone.OpenMarket(2, 0, 0);
                 phone.Do("wait 3");
 
                 var rows = phone.Lines(" Matched Bets (12)", "[All Matched Bets]");
@@ -115,19 +112,19 @@ namespace ObdeRix.Tests
         }
 
         [Fact]
-        public void BookApiAnswersBetsPermissionAndBookFromTheSameState()
+        public async Task BookApiAnswersBetsPermissionAndBookFromTheSameState()
         {
             using (var phone = new PhoneSession())
             {
                 phone.PlaceElsewhere("punter", "1.300001", 42, Side.BACK, 4, 300);
                 phone.SignIn("punter", "punter123");
 
-                var bets = Task.Run(() => globals.api.GetMarketBets("1.300001")).Result;
+                var bets = await globals.api.GetMarketBets("1.300001");
                 Assert.Equal(300, bets.UnMatchBets.Single().betsize);
                 Assert.Empty(bets.MatchBets);
-                Assert.True(Task.Run(() => globals.api.HasMarketPermission("1.300001")).Result);
-                Assert.False(Task.Run(() => globals.api.HasMarketPermission("1.999999")).Result);
-                var book = Task.Run(() => globals.api.GetMarketBook("1.300001")).Result.Single();
+                Assert.True(await globals.api.HasMarketPermission("1.300001"));
+                Assert.False(await globals.api.HasMarketPermission("1.999999"));
+                var book = (await globals.api.GetMarketBook("1.300001")).Single();
                 Assert.Equal(3.4, book.Runners[1].ExchangePrices.AvailableToBack[0].Price);
                 Assert.Equal(3.5, book.Runners[1].ExchangePrices.AvailableToLay[0].Price);
             }

@@ -6,19 +6,13 @@ namespace ObdeRix.Tests
 {
     public class MarketTests
     {
-        static string OpenMarket(PhoneSession phone, int sport, int eventIndex, int market)
-        {
-            phone.Do("tap btnCloseit", "pick listNavigation " + sport, "pick listNavigation " + eventIndex, "pick listNavigation " + market);
-            return phone.Do("wait 2");
-        }
-
         [Fact]
         public void MarketViewRefreshesPricesAndPositions()
         {
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("punter", "punter123");
-                var screen = OpenMarket(phone, 1, 0, 0);
+                var screen = phone.OpenMarket(1, 0, 0);
 
                 Assert.Equal(new[] { " Djokovic v Alcaraz - Match Odds", " OPEN" }, phone.Lines(" Liability:").Take(2));
                 Assert.Contains(" Bet Delay: 0", screen);
@@ -46,7 +40,7 @@ namespace ObdeRix.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("punter", "punter123");
-                var screen = OpenMarket(phone, 1, 1, 0);
+                var screen = phone.OpenMarket(1, 1, 0);
                 Assert.Contains("Jannik Sinner (WIN)", screen);
                 Assert.Contains(" SUSPENDED", screen);
                 Assert.Contains("Betting Closed", screen);
@@ -67,7 +61,7 @@ namespace ObdeRix.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn("punter", "punter123");
-                var screen = OpenMarket(phone, 2, 0, 0);
+                var screen = phone.OpenMarket(2, 0, 0);
 
                 Assert.Equal(new[] { "Australia", "152-3 (28.2 )", "CRR 5.36", "T 288 (RR:6.23 )" }, phone.Lines("[Off] btnToggleCommentry").Take(4));
                 Assert.Contains(phone.Lines(" Australia").SkipWhile(l => !l.StartsWith("[2.1")).Skip(2).First(), new[] { "Ball Chaloo!!", "Four", "Single" });
@@ -87,7 +81,7 @@ namespace ObdeRix.Tests
             {
                 phone.PlaceElsewhere("punter", "1.100003", 22, Side.BACK, 160, 1000);
                 phone.SignIn("punter", "punter123");
-                OpenMarket(phone, 2, 0, 0);
+                phone.OpenMarket(2, 0, 0);
 
                 Assert.Equal(new[] { " Australia 30 Overs Runs", "[Book]", " -1,000", "[160]", "[1K]", "[161]", "[1K]", " Australia 50 Overs Runs", "[Book]", "[265]", "[1K]", "[266]", "[1K]" },
                     phone.Lines(" Line Markets", " UnMatched"));
@@ -108,7 +102,7 @@ namespace ObdeRix.Tests
                 phone.PlaceElsewhere("punter", "1.300001", 41, Side.BACK, 2.2, 500);
                 phone.PlaceElsewhere("punter", "1.100001", 11, Side.BACK, 1.9, 500);
                 phone.SignIn("punter", "punter123");
-                OpenMarket(phone, 0, 0, 0);
+                phone.OpenMarket(0, 0, 0);
                 phone.Do("pick listNavigation 0", "wait 2");
 
                 phone.Do("tap btnMenu");

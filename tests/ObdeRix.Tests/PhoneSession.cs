@@ -44,6 +44,13 @@ namespace ObdeRix.Tests
         public string SignIn(string username, string password) =>
             Do("type txtUsername " + username, "type txtPassword " + password, "tap btnLogin", "wait 1");
 
+        /// <summary>Opens a market from the home list, picking a sport, an event and a market.</summary>
+        public string OpenMarket(int sport, int eventIndex, int market)
+        {
+            Do("tap btnCloseit", "pick listNavigation " + sport, "pick listNavigation " + eventIndex, "pick listNavigation " + market);
+            return Do("wait 2");
+        }
+
         /// <summary>Places a bet at the exchange as another device of the user would.</summary>
         public void PlaceElsewhere(string username, string marketId, long selectionId, Side side, double price, double size)
         {
