@@ -131,13 +131,15 @@ namespace ExchangeServer
 		// unmatched bets would risk.
 		public double Exposure(int userId, Market market)
 		{
-			double worst = market.bettingType == MarketBettingType.LINE
-				? LinePositions(userId, market).Select(l => l.position ?? 0).DefaultIfEmpty(0).Min()
+			var worst = market.bettingType == MarketBettingType.LINE
+				? Worst(LinePositions(userId, market))
 				: IfWin(userId, market).Values.DefaultIfEmpty(0).Min();
 			var unmatched = State.bets.Where(b => b.userId == userId && b.marketId == market.id && !b.matched)
 				.Sum(b => b.side == Side.LAY && market.bettingType != MarketBettingType.LINE ? b.size * (b.price - 1) : b.size);
 			return Math.Max(0, -worst) + unmatched;
 		}
+
+		static double Worst(List<ScoreLine> rows) => rows.Select(l => l.position ?? 0).DefaultIfEmpty(0).Min();
 
 		public double TotalExposure(int userId) =>
 			State.markets.Where(m => State.bets.Any(b => b.userId == userId && b.marketId == m.id)).Sum(m => Exposure(userId, m));
@@ -317,7 +319,7 @@ namespace ExchangeServer
 		{
 			var line = market.bettingType == MarketBettingType.LINE;
 			var ifWin = IfWin(user.id, market);
-			var worstLine = line ? LinePositions(user.id, market).Select(l => l.position ?? 0).DefaultIfEmpty(0).Min() : 0;
+			var lineRows = line ? LinePositions(user.id, market) : null;
 			double? Level(List<double[]> ladder, int level, int part) => ladder.Count > level ? ladder[level][part] : (double?)null;
 			return new MarketData
 			{
@@ -327,7 +329,7 @@ namespace ExchangeServer
 				betDelay = market.betDelay,
 				winners = market.winners,
 				commentry = Commentary(market),
-				linePosition = line ? new MarketScoreLine { scoreLine = LinePositions(user.id, market) } : null,
+				linePosition = line ? new MarketScoreLine { scoreLine = lineRows } : null,
 				runners = market.runners.Select(r => new MarketRunner
 				{
 					id = r.id.ToString(),
@@ -338,7 +340,7 @@ namespace ExchangeServer
 					lay1 = Level(r.lay, 0, 0), ls1 = Level(r.lay, 0, 1),
 					lay2 = Level(r.lay, 1, 0), ls2 = Level(r.lay, 1, 1),
 					lay3 = Level(r.lay, 2, 0), ls3 = Level(r.lay, 2, 1),
-					ifWin = line ? worstLine : ifWin[r.id]
+					ifWin = line ? Worst(lineRows) : ifWin[r.id]
 				}).ToList()
 			};
 		}

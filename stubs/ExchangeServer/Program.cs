@@ -57,8 +57,7 @@ namespace ExchangeServer
 						if (session == null)
 						{
 							context.Response.StatusCode = 401;
-							context.Response.ContentType = "application/json";
-							context.Response.WriteAsync(JsonConvert.SerializeObject(new ApiException { status = false, message = "SESSION_INVALID" })).Wait();
+							Write(context, new ApiException { status = false, message = "SESSION_INVALID" });
 							return;
 						}
 						context.Items["user"] = state.User(session.userId);
