@@ -234,8 +234,21 @@ namespace ObdeRix
             progressPlaceBet.ProgressTo(1, 10000, Easing.Linear);
             btnPlaceBet.IsEnabled = false;
 
-            var price = Convert.ToDouble(orderPrice.Text);
-            var size = Convert.ToDouble(orderSize.Text);
+            if (txtOrderPrice.IsVisible)
+                orderPrice.Text = txtOrderPrice.Text;
+            double price, size;
+            try
+            {
+                price = Convert.ToDouble(orderPrice.Text);
+                size = Convert.ToDouble(orderSize.Text);
+            }
+            catch (Exception exc)
+            {
+                btnPlaceBet.IsEnabled = true;
+                progressPlaceBet.IsVisible = false;
+                DisplayAlert("ObdeRix Error", exc.Message, "OK");
+                return;
+            }
             PersistenceType persistanceType = PersistenceType.LAPSE;
             var pInst = getPlaceInstruction(runnerId, this._runnerData.handicap, this.side, persistanceType, price, size);
 

@@ -108,7 +108,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                     }
                 }
@@ -141,7 +141,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                     }
                 }
@@ -162,8 +162,8 @@ namespace ObdeRix
             var exchangeId = "";
             var client = createClient();
 
-            // The API key goes in the path and the username in the query string, unescaped.
-            string path = String.Format("api/users/clientexchange/{0}?username={1}", userApiKey, username);
+            // The API key goes in the path and the username, escaped, in the query string.
+            string path = String.Format("api/users/clientexchange/{0}?username={1}", userApiKey, Uri.EscapeDataString(username));
 
             // This local hides the url field. The base address is reached only through getApiUrl.
             var url = String.Format("{0}{1}", getApiUrl(false), path);
@@ -322,7 +322,7 @@ namespace ObdeRix
                     // as an error. SESSION_INVALID signs the user out by clearing globals.user. An
                     // exception thrown here is not caught.
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -346,8 +346,8 @@ namespace ObdeRix
             var items = new List<NavigationEntry>();
             HttpClient client = createClient();
             // e.g. id 4 at UTC+5:30 gives "getSport/4/5.5". The double is formatted with the
-            // current culture.
-            var clientRequest = getApiUrl(true) + "getSport/" + navEntry.id + "/" + timezone.Offset.TotalHours;
+            // invariant culture.
+            var clientRequest = getApiUrl(true) + "getSport/" + navEntry.id + "/" + timezone.Offset.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             var response = await client.GetAsync(clientRequest);
             if (response.IsSuccessStatusCode)
@@ -490,7 +490,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -527,7 +527,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -567,7 +567,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -734,7 +734,7 @@ namespace ObdeRix
            else
             {
                 ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                if (exception.message == "SESSION_INVALID")
+                if (exception?.message == "SESSION_INVALID")
                 {
                     globals.user = null;
                 }
@@ -793,7 +793,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -832,7 +832,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -874,7 +874,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -908,7 +908,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -939,7 +939,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -970,7 +970,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1001,7 +1001,7 @@ namespace ObdeRix
                 catch (Exception ex)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1032,7 +1032,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1067,7 +1067,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1102,7 +1102,7 @@ namespace ObdeRix
                 catch (Exception)
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(resultString);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1137,7 +1137,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }
@@ -1177,7 +1177,7 @@ namespace ObdeRix
                 else
                 {
                     ApiException exception = JsonConvert.DeserializeObject<ApiException>(response.Content.ReadAsStringAsync().Result);
-                    if (exception.message == "SESSION_INVALID")
+                    if (exception?.message == "SESSION_INVALID")
                     {
                         globals.user = null;
                     }

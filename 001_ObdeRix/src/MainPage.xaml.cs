@@ -17,6 +17,7 @@ namespace ObdeRix
 
 
         string _menuPath = "{none}";
+        bool IsFundsTimerStarted = false;
 
 
         Stack<NavigationEntry> _navigationHistory = new Stack<NavigationEntry>();
@@ -250,7 +251,11 @@ namespace ObdeRix
             getFunds();
             getLiabilities();
             getAnnouncements();
-            Device.StartTimer(TimeSpan.FromSeconds(10), refreshFunds);
+            if (!IsFundsTimerStarted)
+            {
+                IsFundsTimerStarted = true;
+                Device.StartTimer(TimeSpan.FromSeconds(10), refreshFunds);
+            }
         }
         public void refreshUser()
         {
@@ -378,8 +383,10 @@ namespace ObdeRix
                 listNavigation.ItemsSource = sports;
                 btnSports.Text = "Home";
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                btnSports.Text = "Home";
+                await DisplayAlert("ObdeRix Error", exc.Message, "OK");
             }
             
         }

@@ -363,7 +363,7 @@ namespace ObdeRix
 			gridRunners.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(cN) });
 			gridRunners.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(cN) });
 			var i = 0;
-			_runnerControls.Clear();
+			_runnerControls = new List<MarketRunnerControl>();
 			foreach (var runner in market.Runners)
 			{
 				gridRunners.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -404,7 +404,7 @@ namespace ObdeRix
 			gridRunners.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(cN) });
 			gridRunners.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(cN) });
 			var i = 1;
-			_runnerControls.Clear();
+			_runnerControls = new List<MarketRunnerControl>();
 			foreach (var runner in market.Runners)
 			{
 				gridRunners.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -852,6 +852,7 @@ namespace ObdeRix
 				return true;
 			}
 
+			IsTimerStarted = false;
 			return false;
 		}
 

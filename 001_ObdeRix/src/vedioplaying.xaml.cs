@@ -12,6 +12,7 @@ namespace ObdeRix
       
         LibVLC _libvlc;
         string streamlink;
+        int timerRound = 0;
         public vedioplaying()
         {
             InitializeComponent();
@@ -19,8 +20,8 @@ namespace ObdeRix
             LibVLCSharp.Shared.Core.Initialize(null);
         }
         /// <summary>
-        /// Returning true keeps the timer firing every 0.5 s; each tick stops playback while
-        /// globals.Isapponsleep is true.
+        /// Returning true keeps the timer firing every 0.5 s while the page is shown; each tick stops
+        /// playback while globals.Isapponsleep is true.
         /// </summary>
         private bool ontick()
         {
@@ -37,13 +38,14 @@ namespace ObdeRix
         protected override void OnDisappearing()
         {
             Stop();
+            timerRound++;
         }
 
         protected override void OnAppearing()
         {
-            // ontick never returns false, so each appearance starts one more timer that keeps
-            // running.
-            Device.StartTimer(TimeSpan.FromSeconds(0.5), ontick);
+            // Each appearance starts one timer; the next disappearance ends it.
+            var round = timerRound;
+            Device.StartTimer(TimeSpan.FromSeconds(0.5), () => round == timerRound && ontick());
         }
         #region new vedio play
 
@@ -57,19 +59,23 @@ namespace ObdeRix
            var mediaplayer = new MediaPlayer(_libvlc);
             myvideo.MediaPlayer = mediaplayer;
             myvideo.MediaPlayer.Play(media);
+            media.Dispose();
         }
 
         public void Stop()
         {
             // The player is detached from the view before disposal, which runs on a thread-pool
-            // task so the UI thread does not wait on it.
+            // task so the UI thread does not wait on it; its LibVLC goes with it.
             var oldplayer = myvideo.MediaPlayer;
+            var oldlibvlc = _libvlc;
             myvideo.MediaPlayer = null;
             myvideo.MediaPlayer = null;
+            _libvlc = null;
 
             var _ = Task.Run(() =>
             {
                 oldplayer?.Dispose();
+                oldlibvlc?.Dispose();
             });
         }
 

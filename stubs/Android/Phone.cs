@@ -353,7 +353,9 @@ namespace Android
 		static string PlayerText(object player)
 		{
 			var media = player.GetType().GetProperty("Media")?.GetValue(player);
-			return media?.GetType().GetProperty("Mrl")?.GetValue(media)?.ToString() ?? "(no media)";
+			var mrl = media?.GetType().GetProperty("Mrl")?.GetValue(media)?.ToString() ?? "(no media)";
+			(media as IDisposable)?.Dispose();
+			return mrl;
 		}
 
 		static void PrintRows(ListView list, string name, StringBuilder text, string indent)

@@ -34,7 +34,9 @@ namespace ObdeRix.Tests
                 phone.Do("back", "back", "back", "pick listNavigation 2", "pick listNavigation 0", "pick listNavigation 0", "wait 2");
                 slip = phone.Do("tap 160");
                 Assert.Contains("[Bet] btnPlaceBet", slip);
-                Assert.Equal(new[] { " Australia 30 Overs Runs", "160", "orderSize: \"\"" }, phone.Lines("---").Take(3));
+                Assert.Equal(new[] { " Australia 30 Overs Runs", "txtOrderPrice: \"160\"", "orderSize: \"\"" }, phone.Lines("---").Take(3));
+                phone.Do("type txtOrderPrice 170", "tap btnPreset2", "tap btnPlaceBet", "wait 3");
+                Assert.Equal(new[] { "Australia 30 Overs Runs", "170", "500", "[x]" }, phone.Lines(" UnMatched Bets (1)", " Matched"));
             }
         }
 
@@ -56,7 +58,7 @@ namespace ObdeRix.Tests
 
                 phone.Do("tap 1.7", "type orderSize 50", "tap btnPlaceBet");
                 Assert.Contains("ALERT ObdeRix Error: Stake is below the minimum of 100", phone.Output);
-                phone.Do("type orderSize 500000", "tap btnPlaceBet");
+                phone.Do("type orderSize", "tap btnPlaceBet", "type orderSize 500000", "tap btnPlaceBet");
                 Assert.Contains("ALERT ObdeRix Error: Insufficient funds", phone.Output);
                 Assert.StartsWith("--- BetPage ---", phone.Screen);
 

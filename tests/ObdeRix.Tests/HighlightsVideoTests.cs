@@ -9,6 +9,13 @@ namespace ObdeRix.Tests
 {
     public class HighlightsVideoTests
     {
+        static void SetBack(PhoneSession phone, double price)
+        {
+            lock (phone.Exchange.Gate)
+                phone.Exchange.Market("1.300002").runners[0].back[0] = new[] { price, 100.0 };
+            phone.Do("wait 6");
+        }
+
         [Fact]
         public void HighlightsListMostMatchedFirstWithPricesAndOpenMarkets()
         {
@@ -27,9 +34,25 @@ namespace ObdeRix.Tests
                 phone.Do("wait 5");
                 Assert.Equal("[1.55]", phone.Lines("Liverpool v Everton")[0]);
 
+                var page = (ObdeRix.ModalPages.Highlights)Phone.TopPage();
+                phone.Network(false);
+                Phone.Loop.Invoke(() => page.LoadMarkets());
+                phone.Do("wait 1");
+                phone.Network(true);
+                SetBack(phone, 1.6);
+                Assert.Equal("[1.6]", phone.Lines("Liverpool v Everton")[0]);
+
                 var market = phone.Do("tap Arsenal v Chelsea");
                 Assert.StartsWith("--- MarketPage ---", market);
                 Assert.Contains(" Arsenal v Chelsea - Match Odds", phone.Do("wait 1"));
+                phone.Do("back");
+                SetBack(phone, 1.65);
+                Assert.Equal("[1.65]", phone.Lines("Liverpool v Everton")[0]);
+
+                phone.Do("back");
+                SetBack(phone, 1.7);
+                var liverpoolBack = (Button)page.FindByName<Grid>("gridSoccer").Children.OfType<StackLayout>().First().Children[0];
+                Assert.Equal("1.65", liverpoolBack.Text);
             }
         }
 

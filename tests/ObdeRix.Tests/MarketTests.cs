@@ -39,6 +39,7 @@ namespace ObdeRix.Tests
         {
             using (var phone = new PhoneSession())
             {
+                phone.PlaceElsewhere("punter", "1.200011", 31, Side.BACK, 2.4, 1000);
                 phone.SignIn("punter", "punter123");
                 var screen = phone.OpenMarket(1, 1, 0);
                 Assert.Contains("Jannik Sinner (WIN)", screen);
@@ -52,6 +53,13 @@ namespace ObdeRix.Tests
                     phone.Exchange.Market("1.100009").runners[1].back[0] = new[] { 900.0, 10 };
                 phone.Do("wait 2");
                 Assert.Equal(new[] { "[1000]", "[10]", "[1000]", "[5]" }, phone.Lines(" Pakistan", " UnMatched"));
+
+                phone.Do("tap btnMenu", "tap Djokovic v Alcaraz Match Odds  ( -1,000 )", "wait 2");
+                Assert.Contains(" OPEN", phone.Screen);
+                lock (phone.Exchange.Gate)
+                    phone.Exchange.Market("1.200011").runners[0].back[0] = new[] { 2.44, 500.0 };
+                phone.Do("wait 2");
+                Assert.Equal(new[] { " 1,400", "[2.44]", "[500]", "[2.46]", "[3K]" }, phone.Lines(" Novak Djokovic", " Carlos Alcaraz"));
             }
         }
 

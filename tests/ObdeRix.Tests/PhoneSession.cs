@@ -25,14 +25,19 @@ namespace ObdeRix.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             server = Server.Start(0, out Exchange);
-            HttpClient.DefaultProxy = new System.Net.WebProxy(Server.Address(server));
+            Network(true);
             Console.SetOut(TextWriter.Synchronized(output));
+            Console.SetError(Console.Out);
             Launch();
         }
 
         public string Output => output.ToString();
 
         public string Launch() => Screen = Phone.Launch();
+
+        /// <summary>Cuts the app off from the exchange, or joins it to it again.</summary>
+        public void Network(bool up) =>
+            HttpClient.DefaultProxy = new System.Net.WebProxy(up ? Server.Address(server) : "http://127.0.0.1:1");
 
         public string Do(params string[] commands)
         {
@@ -83,6 +88,7 @@ namespace ObdeRix.Tests
             Phone.Do("quit");
             server.StopAsync().Wait();
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+            Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
         }
     }
 }

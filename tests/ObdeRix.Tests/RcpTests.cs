@@ -57,6 +57,12 @@ namespace ObdeRix.Tests
                 phone.Do("toggle IsActive", "tap btnUpdate");
                 Assert.Contains("ALERT User update: User updated successfully!", phone.Output);
                 Assert.Equal(0, phone.Exchange.User("sam").active);
+
+                phone.Do("back");
+                phone.Network(false);
+                phone.Do("pick listUsers 2", "wait 1", "tap btnUpdate");
+                phone.Network(true);
+                Assert.DoesNotContain("CRASH", phone.Output);
             }
         }
 
@@ -68,6 +74,8 @@ namespace ObdeRix.Tests
                 OpenProfile(phone, 1);
                 phone.Do("tap btnDeposit");
                 Assert.Contains("ALERT User Hawala Error: Please enter deposit amount!", phone.Output);
+                phone.Do("type txtDAmount abc", "tap btnDeposit");
+                Assert.DoesNotContain("CRASH", phone.Output);
 
                 phone.Do("type txtDAmount 1000", "tap btnDeposit", "wait 1");
                 Assert.Contains("ALERT User Hawala: Deposit successful", phone.Output);

@@ -18,6 +18,7 @@ namespace ObdeRix.ModalPages
         double width;
         double height;
         bool IsTimerStarted = false;
+        int timerRound = 0;
 
 
         string backColor = "#72bbef", layColor = "#faa9ba";
@@ -41,10 +42,10 @@ namespace ObdeRix.ModalPages
 
         public async Task LoadMarkets()
         {
-            markets = await globals.api.ListHighlights();
-            if (markets == null)
+            var highlights = await globals.api.ListHighlights();
+            if (highlights == null)
                 return;
-            markets = markets.OrderByDescending(x => x.TotalMatched).ToList();
+            markets = highlights.OrderByDescending(x => x.TotalMatched).ToList();
             renderPortraitNew();
         }
 
@@ -165,16 +166,34 @@ namespace ObdeRix.ModalPages
 
         void Refresh()
         {
-            //start timer...
+            //start timer... they stop when the page disappears and start again when it appears
+            var round = timerRound;
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                return RefreshMarketBook();
+                return round == timerRound && RefreshMarketBook();
             });
 
             Device.StartTimer(TimeSpan.FromMinutes(2), () =>
             {
-                return ReloadHighlights();
+                return round == timerRound && ReloadHighlights();
             });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (markets != null && !IsTimerStarted)
+            {
+                IsTimerStarted = true;
+                Refresh();
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            IsTimerStarted = false;
+            timerRound++;
         }
 
         bool RefreshMarketBook()
@@ -210,7 +229,7 @@ namespace ObdeRix.ModalPages
             {
                 var mcntrl = _runnerControls.Find(x => x.MarketId.ToString() == book.MarketId);
                 if (mcntrl == null)
-                    return;
+                    continue;
                 try
                 {
                     var runner_1 = book.Runners[0];

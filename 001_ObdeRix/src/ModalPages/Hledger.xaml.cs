@@ -42,10 +42,17 @@ namespace ObdeRix.ModalPages
         }
 
 
-        void Searchbtn_Clicked(System.Object sender, System.EventArgs e)
+        async void Searchbtn_Clicked(System.Object sender, System.EventArgs e)
         {
             listView.ItemsSource = null;
-            bookinstance();
+            try
+            {
+                await bookinstance();
+            }
+            catch (Exception exc)
+            {
+                await DisplayAlert("Ledger", exc.Message, "OK");
+            }
         }
 
         void ListView_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)

@@ -48,8 +48,9 @@ namespace ObdeRix.ModalPages
                     lineBook.ItemsSource = listfacebook;
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                await DisplayAlert("Line Book", exc.Message, "OK");
             }
         }
 

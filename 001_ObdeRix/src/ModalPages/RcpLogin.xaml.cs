@@ -56,8 +56,9 @@ namespace ObdeRix.ModalPages
                     await DisplayAlert("RCP Login", "RCP not allowed. Contact support.", "OK");
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                await DisplayAlert("RCP Login", exc.Message, "OK");
             }
             finally
             {

@@ -30,13 +30,21 @@ namespace ObdeRix.ModalPages
         }
         private async void LoadUser(SHUsersList User)
         {
-            user = await globals.api.RcpGetUser(User.BetterId.ToString());
-            RenderUser();
+            try
+            {
+                user = await globals.api.RcpGetUser(User.BetterId.ToString());
+                RenderUser();
+            }
+            catch {}
         }
         private async void LoadBalance(string userId)
         {
-            List<double?> balance = await globals.api.RcpUserBalance(userId);
-            RenderBalance(balance);
+            try
+            {
+                List<double?> balance = await globals.api.RcpUserBalance(userId);
+                RenderBalance(balance);
+            }
+            catch {}
         }
         private void RenderUser()
         {
@@ -49,8 +57,17 @@ namespace ObdeRix.ModalPages
         }
         async void BtnUpdate_Clicked(object sender, EventArgs e)
         {
+            if (user == null) return;
             user.Active = Convert.ToInt32( IsActive.IsToggled);
-            await globals.api.RcpUpdateUser(user.BetterId, user);
+            try
+            {
+                await globals.api.RcpUpdateUser(user.BetterId, user);
+            }
+            catch (Exception exc)
+            {
+                await DisplayAlert("User update", exc.Message, "OK");
+                return;
+            }
             await DisplayAlert("User update", "User updated successfully!", "OK");
 
         }
@@ -83,7 +100,12 @@ namespace ObdeRix.ModalPages
                 await DisplayAlert("User Hawala Error", "Please enter deposit amount!" , "OK");
                 return;
             }
-            double amt = Convert.ToDouble(txtDAmount.Text);
+            double amt = 0;
+            try
+            {
+                amt = Convert.ToDouble(txtDAmount.Text);
+            }
+            catch { return; }
             double conv = Convert.ToDouble(globals.user.CurrencyRate);
             if (amt > (DebitAccountBalance *conv))
             {

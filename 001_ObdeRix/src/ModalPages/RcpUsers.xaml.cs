@@ -38,7 +38,8 @@ namespace ObdeRix.ModalPages
             }
             catch (Exception ex)
             {
-
+                btnUsers.Text = "Refresh";
+                await DisplayAlert("RCP Users", ex.Message, "OK");
             }
         }
 
