@@ -258,7 +258,7 @@ namespace ObdeRix
         private async void PlaceOrderExch(List<PlaceInstruction> pI)
         {
             var conv = new CurrencyConverter();
-            int xchangeId = 1;
+            int exchangeId = 1;
             ExchangePlaceInstruction placeOrderRequest = new ExchangePlaceInstruction();
             placeOrderRequest.originalbetsizewithoutbookshareapply = decimal.Zero;
             placeOrderRequest.aLineId = decimal.Zero;
@@ -269,7 +269,7 @@ namespace ObdeRix
             placeOrderRequest.bookshare = 40M;
             placeOrderRequest.keepalive = false;
             placeOrderRequest.systemid = string.Empty;
-            placeOrderRequest.exchangeid = xchangeId;
+            placeOrderRequest.exchangeid = exchangeId;
             placeOrderRequest.placeInstructions = pI;
 
             

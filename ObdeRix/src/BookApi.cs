@@ -125,7 +125,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<List<ClientBet>> GetClientBets(string marketId)
         {
-            List<ClientBet> cliebtbets = null;
+            List<ClientBet> clientBets = null;
             var client = createClient();
             var path = String.Format("{0}{1}/{2}", getApiUrl(true), "GetClientBets", marketId);
 
@@ -136,7 +136,7 @@ namespace ObdeRix
                 if (response.IsSuccessStatusCode)
                 {
                     var result = response.Content.ReadAsStringAsync().Result;
-                    cliebtbets = JsonConvert.DeserializeObject<List<ClientBet>>(result);
+                    clientBets = JsonConvert.DeserializeObject<List<ClientBet>>(result);
                 }
                 else
                 {
@@ -150,7 +150,7 @@ namespace ObdeRix
             {
                 
             }
-            return cliebtbets;
+            return clientBets;
 
         }
 
@@ -816,7 +816,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<bool> RCPEnabledForSystem(string systemId)
         {
-            var items = false;
+            var enabled = false;
             HttpClient client = createClient();
             var clientRequest = getApiUrl(true) + "isRcpEnabledForSystem/" + systemId;
 
@@ -827,7 +827,7 @@ namespace ObdeRix
                 try
                 {
                     resultString = response.Content.ReadAsStringAsync().Result;
-                    items = JsonConvert.DeserializeObject<bool>(resultString);
+                    enabled = JsonConvert.DeserializeObject<bool>(resultString);
                 }
                 catch (Exception)
                 {
@@ -839,7 +839,7 @@ namespace ObdeRix
                 }
 
             }
-            return items;
+            return enabled;
         }
 
         /// <summary>
@@ -923,7 +923,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<UserProfile> RcpGetUser(string userId)
         {
-            var items = new UserProfile();
+            var profile = new UserProfile();
             HttpClient client = createClient();
             var clientRequest = getApiUrl(false) + "api/rcp/users/" + userId;
 
@@ -934,7 +934,7 @@ namespace ObdeRix
                 try
                 {
                     resultString = response.Content.ReadAsStringAsync().Result;
-                    items = JsonConvert.DeserializeObject<UserProfile>(resultString);
+                    profile = JsonConvert.DeserializeObject<UserProfile>(resultString);
                 }
                 catch (Exception)
                 {
@@ -946,7 +946,7 @@ namespace ObdeRix
                 }
 
             }
-            return items;
+            return profile;
         }
         /// <summary>
         /// Balances come back as a list of nullable numbers. It is empty on failure.
@@ -984,7 +984,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<double?> RcpDebitAccountBalance(string masterId)
         {
-            double? items = 0;
+            double? balance = 0;
             HttpClient client = createClient();
 
             var clientRequest = getApiUrl(false) + "api/rcp/balance/" + masterId;
@@ -996,7 +996,7 @@ namespace ObdeRix
                 try
                 {
                     resultString = response.Content.ReadAsStringAsync().Result;
-                    items = JsonConvert.DeserializeObject<double?>(resultString);
+                    balance = JsonConvert.DeserializeObject<double?>(resultString);
                 }
                 catch (Exception ex)
                 {
@@ -1008,7 +1008,7 @@ namespace ObdeRix
                 }
 
             }
-            return items;
+            return balance;
         }
 
         public async System.Threading.Tasks.Task<List<double?>> RcpUpdateUser(string userId, UserProfile user)
@@ -1048,7 +1048,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<bool> RcpHawalaPlus(HawalaInstruction hawalaInstruction)
         {
-            var items = false;
+            var result = false;
             HttpClient client = createClient();
 
             var content = new StringContent(JsonConvert.SerializeObject(hawalaInstruction), System.Text.Encoding.UTF8, "application/json");
@@ -1062,7 +1062,7 @@ namespace ObdeRix
                 try
                 {
                     resultString = response.Content.ReadAsStringAsync().Result;
-                    items = JsonConvert.DeserializeObject<bool>(resultString);
+                    result = JsonConvert.DeserializeObject<bool>(resultString);
                 }
                 catch (Exception)
                 {
@@ -1074,7 +1074,7 @@ namespace ObdeRix
                 }
 
             }
-            return items;
+            return result;
         }
 
         /// <summary>
@@ -1083,7 +1083,7 @@ namespace ObdeRix
         /// </summary>
         public async System.Threading.Tasks.Task<bool> RcpHawalaMinus(HawalaInstruction hawalaInstruction)
         {
-            var items = false;
+            var result = false;
             HttpClient client = createClient();
 
             var content = new StringContent(JsonConvert.SerializeObject(hawalaInstruction), System.Text.Encoding.UTF8, "application/json");
@@ -1097,7 +1097,7 @@ namespace ObdeRix
                 try
                 {
                     resultString = response.Content.ReadAsStringAsync().Result;
-                    items = JsonConvert.DeserializeObject<bool>(resultString);
+                    result = JsonConvert.DeserializeObject<bool>(resultString);
                 }
                 catch (Exception)
                 {
@@ -1109,7 +1109,7 @@ namespace ObdeRix
                 }
 
             }
-            return items;
+            return result;
         }
 
         #endregion

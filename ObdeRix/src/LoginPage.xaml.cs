@@ -22,7 +22,7 @@ namespace ObdeRix
         {
             InitializeComponent();
             
-            // Not awaited, so the constructor continues and btnD may become visible after the page
+            // Not awaited, so the constructor continues and btnDubai may become visible after the page
             // is shown.
             CheckDubai();
 
@@ -36,13 +36,13 @@ namespace ObdeRix
                         
 
             btnLogin.Clicked += BtnLogin_Clicked;         
-            btnD.Clicked += btnD_Clicked;
+            btnDubai.Clicked += btnDubai_Clicked;
         }
 
         /// <summary>
-        /// btnD runs exactly the same sign-in as btnLogin.
+        /// btnDubai runs exactly the same sign-in as btnLogin.
         /// </summary>
-        private void btnD_Clicked(object sender, EventArgs e)
+        private void btnDubai_Clicked(object sender, EventArgs e)
         {
             BtnLogin_Clicked(sender, e);
         }
@@ -149,7 +149,7 @@ namespace ObdeRix
                 if (contents=="AE")
                 {
                     _IsDubai = true;
-                    btnD.IsVisible = true;
+                    btnDubai.IsVisible = true;
                 }
             }
             catch (Exception)

@@ -296,9 +296,9 @@ namespace ObdeRix
         {
             try
             {
-                var author = await globals.api.GetNews();
+                var news = await globals.api.GetNews();
 
-                lblNews.Text = author.anouncement;
+                lblNews.Text = news.anouncement;
                 lblNews.IsVisible = true;
                 renderOverLay();
             }

@@ -35,7 +35,7 @@ namespace ObdeRix
 		string backColor = "#72bbef";
 		string layColor = "#faa9ba";
 		string headingBackground = "#0077B3";
-		private bool IsMarketClosed = true;
+		private bool IsPageClosing = true;
 		List<MarketRunnerControl> _runnerControls = new List<MarketRunnerControl>();
 		int runnerNameMaxLength = 17;
 		int betterNameMaxLength = 12;
@@ -172,7 +172,7 @@ namespace ObdeRix
 
 			foreach (var ename in eventNames)
 			{
-				var evnetId = etyper.getEventbyName(ename);
+				var eventId = etyper.getEventbyName(ename);
 				var heading = new Label
 				{
 					Text = "  " + ename,
@@ -186,7 +186,7 @@ namespace ObdeRix
 
 				foreach (var marketLiability in globals.liabilities)
 				{
-					if (evnetId == marketLiability.EventTypeId)
+					if (eventId == marketLiability.EventTypeId)
 					{
 						var classId = string.Format("{0}.{1}", marketLiability.ExchangeId, marketLiability.MarketId);
 						var button = new Button
@@ -959,43 +959,43 @@ namespace ObdeRix
 
 			foreach (var runner in marketBook.runners)
 			{
-				var x = _runnerControls.Find(rc => rc.RunnerID.ToString() == runner.id);
-				if (x == null) return;
-				if(_runnerSelected!=null && _runnerSelected.RunnerID == x.RunnerID)
+				var runnerControl = _runnerControls.Find(rc => rc.RunnerID.ToString() == runner.id);
+				if (runnerControl == null) return;
+				if(_runnerSelected!=null && _runnerSelected.RunnerID == runnerControl.RunnerID)
 				{
-					_runnerSelected = x;
+					_runnerSelected = runnerControl;
 				}
 
 				if (runner.status == RunnerStatus.WINNER.ToString())
 				{
-					markWinner(x);
+					markWinner(runnerControl);
 				}
 
-				x.BackPrice.Text = runner.price1.ToString();
-				x.BackSize.Text = globals.amountShortFormat(runner.size1);
-				x.LayPrice.Text = runner.lay1.ToString();
-				x.LaySize.Text = globals.amountShortFormat(runner.ls1);
+				runnerControl.BackPrice.Text = runner.price1.ToString();
+				runnerControl.BackSize.Text = globals.amountShortFormat(runner.size1);
+				runnerControl.LayPrice.Text = runner.lay1.ToString();
+				runnerControl.LaySize.Text = globals.amountShortFormat(runner.ls1);
 
-				if (x.Back2Price != null)
+				if (runnerControl.Back2Price != null)
 				{
-					x.Back2Price.Text = runner.price2.ToString();
-					x.Back2Size.Text = globals.amountShortFormat(runner.size2);
-					x.Back3Price.Text = runner.price3.ToString();
-					x.Back3Size.Text = globals.amountShortFormat(runner.size3);
-					x.Lay2Price.Text = runner.lay2.ToString();
-					x.Lay2Size.Text = globals.amountShortFormat(runner.ls2);
-					x.Lay3Price.Text = runner.lay3.ToString();
-					x.Lay3Size.Text = globals.amountShortFormat(runner.ls3);
+					runnerControl.Back2Price.Text = runner.price2.ToString();
+					runnerControl.Back2Size.Text = globals.amountShortFormat(runner.size2);
+					runnerControl.Back3Price.Text = runner.price3.ToString();
+					runnerControl.Back3Size.Text = globals.amountShortFormat(runner.size3);
+					runnerControl.Lay2Price.Text = runner.lay2.ToString();
+					runnerControl.Lay2Size.Text = globals.amountShortFormat(runner.ls2);
+					runnerControl.Lay3Price.Text = runner.lay3.ToString();
+					runnerControl.Lay3Size.Text = globals.amountShortFormat(runner.ls3);
 				}
 
-				x.Position.Text = string.Format(" {0}",globals.amountFormat(runner.ifWin));
-				x.Position.TextColor = (runner.ifWin > 0) ? Color.Green : Color.Red;
+				runnerControl.Position.Text = string.Format(" {0}",globals.amountFormat(runner.ifWin));
+				runnerControl.Position.TextColor = (runner.ifWin > 0) ? Color.Green : Color.Red;
 				if (runner.ifLose.HasValue)
 				{
 					var posN = globals.amountFormat(runner.ifLose);
-					x.PosSeparator.IsVisible = !string.IsNullOrEmpty(posN);
-					x.Position2.Text = posN;
-					x.Position2.TextColor = runner.ifLose > 0 ? Color.Green : Color.Red;
+					runnerControl.PosSeparator.IsVisible = !string.IsNullOrEmpty(posN);
+					runnerControl.Position2.Text = posN;
+					runnerControl.Position2.TextColor = runner.ifLose > 0 ? Color.Green : Color.Red;
 				}
 			}
 		}
@@ -1387,17 +1387,17 @@ namespace ObdeRix
 		async private void ShowAllMatched_Clicked(object sender, EventArgs e)
 		{
 			var pg = new BetsList(_matchedBets);
-			IsMarketClosed = false;
+			IsPageClosing = false;
 			await Navigation.PushModalAsync(pg);
-			IsMarketClosed = true;
+			IsPageClosing = true;
 		}
 
 		async private void btnShowBook_Clicked(object sender, EventArgs e)
 		{
 			var pg = new ModalPages.LineBook((sender as Button).ClassId.ToString());
-			IsMarketClosed = false;
+			IsPageClosing = false;
 			await Navigation.PushModalAsync(pg);
-			IsMarketClosed = true;
+			IsPageClosing = true;
 		}
 
 		private void clearUnMatchedBets()
@@ -1615,9 +1615,9 @@ namespace ObdeRix
 
 				BetPage page = new BetPage(marketId, _runnerSelected.RunnerName, price, side);
         page.runnerId = runnerId;
-				IsMarketClosed = false;
+				IsPageClosing = false;
 				await Navigation.PushModalAsync(page);
-				IsMarketClosed = true;
+				IsPageClosing = true;
 			}
 			catch (Exception)
 			{
@@ -1703,7 +1703,7 @@ namespace ObdeRix
 
 		protected void PageClosing(object sender, EventArgs e)
 		{
-			if (IsMarketClosed)
+			if (IsPageClosing)
 			{
 				MarketId = null;
 				market = null;
@@ -1714,26 +1714,26 @@ namespace ObdeRix
 
 		private async void btnRcp_Clicked(object sender, EventArgs e)
 		{
-			IsMarketClosed = false;
+			IsPageClosing = false;
 			var pg = new ObdeRix.ModalPages.RcpLogin();
 			await Navigation.PushModalAsync(pg);
-			IsMarketClosed = true;
+			IsPageClosing = true;
 		}
 
 		private async void btnVideo_Clicked(object sender, EventArgs e)
 		{
-			IsMarketClosed = false;
+			IsPageClosing = false;
 			var pg = new ObdeRix.vedioplaying();
 			await Navigation.PushModalAsync(pg);
-			IsMarketClosed = true;
+			IsPageClosing = true;
 		}
 
 		private async void Btnldgr_Clicked(object sender, EventArgs e)
 		{
-			IsMarketClosed = false;
+			IsPageClosing = false;
 			var pg = new ObdeRix.ModalPages.Hledger();
 			await Navigation.PushModalAsync(pg);
-			IsMarketClosed = true;
+			IsPageClosing = true;
 		}
 	}
 }

@@ -39,10 +39,10 @@ namespace ObdeRix.Droid
         {
             try
             {
-                string externalIP = new System.Net.WebClient().DownloadString("https://get.geojs.io/v1/ip/country");
-                externalIP = System.Text.RegularExpressions.Regex.Replace(externalIP, @"\t|\n|\r", "");
-                externalIP = externalIP.Trim();
-                if (externalIP == "AE")
+                string country = new System.Net.WebClient().DownloadString("https://get.geojs.io/v1/ip/country");
+                country = System.Text.RegularExpressions.Regex.Replace(country, @"\t|\n|\r", "");
+                country = country.Trim();
+                if (country == "AE")
                 {
                     globals.IsDubai = true;
                 }

@@ -137,16 +137,16 @@ namespace ObdeRix.ModalPages
                         break;
                 }
 
-                var mobj = new MarketRunnerControl
+                var runnerControl = new MarketRunnerControl
                 {
                     MarketId = m.MarketId,
                     RunnerName = m.Event.Name
                 };
-                _runnerControls.Add(mobj);
+                _runnerControls.Add(runnerControl);
                 //Label MarketName
-                Label crossName = CreateMarketLabel(m.MarketId, m.Event.Name);
-                grid.Children.Add(crossName, 0, (int)(index));
-                Grid.SetColumnSpan(crossName, 7);
+                Label marketLabel = CreateMarketLabel(m.MarketId, m.Event.Name);
+                grid.Children.Add(marketLabel, 0, (int)(index));
+                Grid.SetColumnSpan(marketLabel, 7);
 
                 grid.Children.Add(createRunnerView(1, Side.BACK), 1, (int)(index + 1));
                 grid.Children.Add(createRunnerView(1, Side.LAY), 2, (int)(index + 1));
@@ -227,30 +227,30 @@ namespace ObdeRix.ModalPages
         {
             foreach (var book in MarketBooks)
             {
-                var mcntrl = _runnerControls.Find(x => x.MarketId.ToString() == book.MarketId);
-                if (mcntrl == null)
+                var runnerControl = _runnerControls.Find(x => x.MarketId.ToString() == book.MarketId);
+                if (runnerControl == null)
                     continue;
                 try
                 {
                     var runner_1 = book.Runners[0];
-                    mcntrl.BackPrice.Text = runner_1.ExchangePrices.AvailableToBack[0].Price.ToString();
-                    mcntrl.LayPrice.Text = runner_1.ExchangePrices.AvailableToLay[0].Price.ToString();
+                    runnerControl.BackPrice.Text = runner_1.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    runnerControl.LayPrice.Text = runner_1.ExchangePrices.AvailableToLay[0].Price.ToString();
                 }
                 catch { }
 
                 try
                 {
                     var runner_2 = book.Runners[1];
-                    mcntrl.Back2Price.Text = runner_2.ExchangePrices.AvailableToBack[0].Price.ToString();
-                    mcntrl.Lay2Price.Text = runner_2.ExchangePrices.AvailableToLay[0].Price.ToString();
+                    runnerControl.Back2Price.Text = runner_2.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    runnerControl.Lay2Price.Text = runner_2.ExchangePrices.AvailableToLay[0].Price.ToString();
                 }
                 catch { }
 
                 try
                 {
                     var runner_3 = book.Runners[2];
-                    mcntrl.Back3Price.Text = runner_3.ExchangePrices.AvailableToBack[0].Price.ToString();
-                    mcntrl.Lay3Price.Text = runner_3.ExchangePrices.AvailableToLay[0].Price.ToString();
+                    runnerControl.Back3Price.Text = runner_3.ExchangePrices.AvailableToBack[0].Price.ToString();
+                    runnerControl.Lay3Price.Text = runner_3.ExchangePrices.AvailableToLay[0].Price.ToString();
                 }
                 catch { }
             }
@@ -258,18 +258,18 @@ namespace ObdeRix.ModalPages
 
         SmallButton CreateMarketButton(string MarketId, string MarketName)
         {
-            var crossName = new SmallButton
+            var marketButton = new SmallButton
             {
                 Text = MarketName,
                 TextColor = Color.FromHex("#000"),
                 BackgroundColor = Color.Transparent
             };
-            crossName.ClassId = MarketId;
-            crossName.FontSize = 12;
-            crossName.FontAttributes = FontAttributes.Bold;
-            crossName.FontFamily = "Times New Roman";
-            crossName.Clicked += RunnerName_Clicked;
-            return crossName;
+            marketButton.ClassId = MarketId;
+            marketButton.FontSize = 12;
+            marketButton.FontAttributes = FontAttributes.Bold;
+            marketButton.FontFamily = "Times New Roman";
+            marketButton.Clicked += RunnerName_Clicked;
+            return marketButton;
         }
 
         async void RunnerName_Clicked(object sender, EventArgs e)
@@ -280,23 +280,23 @@ namespace ObdeRix.ModalPages
 
         Label CreateMarketLabel(string MarketId, string MarketName)
         {
-            var crossName = new Label
+            var marketLabel = new Label
             {
                 Text = MarketName
             };
-            crossName.ClassId = MarketId;
-            crossName.TextColor = Color.FromHex("#000");
-            crossName.BackgroundColor = Color.White;
-            crossName.VerticalTextAlignment = TextAlignment.Start;
-            crossName.FontSize = 13;
-            crossName.FontAttributes = FontAttributes.Bold;
-            crossName.VerticalOptions = LayoutOptions.End;
-            crossName.FontFamily = "Times New Roman";
-            crossName.GestureRecognizers.Add(new TapGestureRecognizer()
+            marketLabel.ClassId = MarketId;
+            marketLabel.TextColor = Color.FromHex("#000");
+            marketLabel.BackgroundColor = Color.White;
+            marketLabel.VerticalTextAlignment = TextAlignment.Start;
+            marketLabel.FontSize = 13;
+            marketLabel.FontAttributes = FontAttributes.Bold;
+            marketLabel.VerticalOptions = LayoutOptions.End;
+            marketLabel.FontFamily = "Times New Roman";
+            marketLabel.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(() => Runner_Clicked(MarketId))
             });
-            return crossName;
+            return marketLabel;
         }
 
         async void Runner_Clicked(string MarketId)
@@ -314,7 +314,7 @@ namespace ObdeRix.ModalPages
         StackLayout createRunnerStack(string marketName)
         {
 
-            var crossStack = new StackLayout
+            var runnerStack = new StackLayout
             {
                 Spacing = 0,
                 BackgroundColor = Color.White,
@@ -322,7 +322,7 @@ namespace ObdeRix.ModalPages
                 Orientation = StackOrientation.Vertical
             };
 
-            var crossName = new Label
+            var runnerLabel = new Label
             {
                 Text = marketName,
                 TextColor = Color.FromHex("#000"),
@@ -334,11 +334,11 @@ namespace ObdeRix.ModalPages
                 FontFamily = "Times New Roman"
             };
 
-            var crossNameFrame = new Frame();
-            crossNameFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
-            crossNameFrame.Content = crossName;
-            crossNameFrame.HasShadow = false;
-            crossNameFrame.OutlineColor = Color.FromHex("#000");
+            var runnerFrame = new Frame();
+            runnerFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
+            runnerFrame.Content = runnerLabel;
+            runnerFrame.HasShadow = false;
+            runnerFrame.OutlineColor = Color.FromHex("#000");
 
             var runnerPosition = new Label
             {
@@ -368,13 +368,13 @@ namespace ObdeRix.ModalPages
                 IsVisible = false
             };
 
-            MarketRunnerControl mobj = new MarketRunnerControl();
-            mobj.Position = runnerPosition;
-            mobj.Position2 = runnerPosition2;
-            mobj.Runner = crossName;
-            mobj.PosSeparator = posSeparator;
+            MarketRunnerControl runnerControl = new MarketRunnerControl();
+            runnerControl.Position = runnerPosition;
+            runnerControl.Position2 = runnerPosition2;
+            runnerControl.Runner = runnerLabel;
+            runnerControl.PosSeparator = posSeparator;
 
-            SmallButton tv = new SmallButton
+            SmallButton bookButton = new SmallButton
             {
                 Text = "Book",
                 FontSize = 10,
@@ -388,7 +388,7 @@ namespace ObdeRix.ModalPages
                 FontFamily = "Times New Roman"
             };
 
-            tv.ClassId = mobj.MarketId;
+            bookButton.ClassId = runnerControl.MarketId;
 
 
             StackLayout stack = new StackLayout
@@ -403,16 +403,16 @@ namespace ObdeRix.ModalPages
             stack.Children.Add(posSeparator);
             stack.Children.Add(runnerPosition2);
 
-            crossStack.Children.Add(crossName);
-            crossStack.Children.Add(stack);
+            runnerStack.Children.Add(runnerLabel);
+            runnerStack.Children.Add(stack);
 
-            return crossStack;
+            return runnerStack;
         }
 
         StackLayout createRunnerStack(RunnerDescription runner, string cloth_number)
         {
 
-            var crossStack = new StackLayout
+            var runnerStack = new StackLayout
             {
                 Spacing = 0,
                 BackgroundColor = Color.White,
@@ -420,7 +420,7 @@ namespace ObdeRix.ModalPages
                 Orientation = StackOrientation.Vertical
             };
 
-            var crossName = new Label
+            var runnerLabel = new Label
             {
                 Text = string.Format("{0} {1}", cloth_number, runner.RunnerName),
                 TextColor = Color.FromHex("#000"),
@@ -432,13 +432,13 @@ namespace ObdeRix.ModalPages
                 FontFamily = "Times New Roman"
             };
 
-            crossName.ClassId = runner.SelectionId.ToString();
+            runnerLabel.ClassId = runner.SelectionId.ToString();
 
-            var crossNameFrame = new Frame();
-            crossNameFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
-            crossNameFrame.Content = crossName;
-            crossNameFrame.HasShadow = false;
-            crossNameFrame.OutlineColor = Color.FromHex("#000");
+            var runnerFrame = new Frame();
+            runnerFrame.VerticalOptions = LayoutOptions.CenterAndExpand;
+            runnerFrame.Content = runnerLabel;
+            runnerFrame.HasShadow = false;
+            runnerFrame.OutlineColor = Color.FromHex("#000");
 
             var runnerPosition = new Label
             {
@@ -480,9 +480,9 @@ namespace ObdeRix.ModalPages
             stack.Children.Add(posSeparator);
             stack.Children.Add(runnerPosition2);
 
-            crossStack.Children.Add(crossName);
+            runnerStack.Children.Add(runnerLabel);
 
-            return crossStack;
+            return runnerStack;
         }
 
         StackLayout createRunnerView(int index, Side side)
@@ -501,17 +501,17 @@ namespace ObdeRix.ModalPages
 
         Button createPriceCtrl(int index, Side side)
         {
-            MarketRunnerControl obj = null;
-            obj = _runnerControls[_runnerControls.Count - 1];
+            MarketRunnerControl runnerControl = null;
+            runnerControl = _runnerControls[_runnerControls.Count - 1];
 
-            var PricePositionStack = new SmallButton
+            var priceCtrl = new SmallButton
             {
                 Text = string.Empty,
                 BackgroundColor = Color.Transparent,
                 TextColor = Color.FromHex("#000"),
                 HeightRequest = priceLabelHeight,
                 FontSize = priceFontSize,
-                ClassId = obj.MarketId,
+                ClassId = runnerControl.MarketId,
                 CornerRadius = 0,
                 VerticalOptions = LayoutOptions.Start
             };
@@ -521,13 +521,13 @@ namespace ObdeRix.ModalPages
                 switch (index)
                 {
                     case 1:
-                        obj.BackPrice = PricePositionStack;
+                        runnerControl.BackPrice = priceCtrl;
                         break;
                     case 2:
-                        obj.Back2Price = PricePositionStack;
+                        runnerControl.Back2Price = priceCtrl;
                         break;
                     case 3:
-                        obj.Back3Price = PricePositionStack;
+                        runnerControl.Back3Price = priceCtrl;
                         break;
                 }
             }
@@ -536,18 +536,18 @@ namespace ObdeRix.ModalPages
                 switch (index)
                 {
                     case 1:
-                        obj.LayPrice = PricePositionStack;
+                        runnerControl.LayPrice = priceCtrl;
                         break;
                     case 2:
-                        obj.Lay2Price = PricePositionStack;
+                        runnerControl.Lay2Price = priceCtrl;
                         break;
                     case 3:
-                        obj.Lay3Price = PricePositionStack;
+                        runnerControl.Lay3Price = priceCtrl;
                         break;
                 }
             }
 
-            return PricePositionStack;
+            return priceCtrl;
         }
     }
 }

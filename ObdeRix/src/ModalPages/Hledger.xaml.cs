@@ -17,7 +17,7 @@ namespace ObdeRix.ModalPages
             listView.HasUnevenRows = true;
         }
 
-        public async Task  bookinstance()
+        public async Task  loadLedger()
         {
          
             var api = globals.api;
@@ -26,16 +26,14 @@ namespace ObdeRix.ModalPages
             range.from = fromdate.Date.ToString("M/d/yyyy")+" "+ fromtime.Time.ToString();
             range.to = todate.Date.ToString("M/d/yyyy") + " " +totime.Time.ToString();
 
-            var servers = await api.GetCompleteLedger(range);
-            decimal baln;
-            baln = 0;
-            foreach (var bk in servers)
+            var ledger = await api.GetCompleteLedger(range);
+            decimal balance = 0;
+            foreach (var item in ledger)
             {
-                decimal wlbal = bk.WonLost;
-                baln = baln + wlbal;
-                bk.balance=baln;
+                balance = balance + item.WonLost;
+                item.balance=balance;
 
-                listView.ItemsSource = servers;
+                listView.ItemsSource = ledger;
             }
 
 
@@ -47,7 +45,7 @@ namespace ObdeRix.ModalPages
             listView.ItemsSource = null;
             try
             {
-                await bookinstance();
+                await loadLedger();
             }
             catch (Exception exc)
             {
@@ -57,13 +55,13 @@ namespace ObdeRix.ModalPages
 
         void ListView_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
-            var items = e.Item as LedgerItem;
+            var item = e.Item as LedgerItem;
 
-            var ww = new Hledgerdetail();
-            Navigation.PushModalAsync(ww);
+            var detail = new Hledgerdetail();
+            Navigation.PushModalAsync(detail);
 
-            ww.narationn = items.Naration;
-            ww.markitid = items.MarketId;
+            detail.Naration = item.Naration;
+            detail.MarketId = item.MarketId;
         }
 
         private void Button_Clicked(object sender, EventArgs e)

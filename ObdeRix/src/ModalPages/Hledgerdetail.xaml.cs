@@ -19,7 +19,7 @@ namespace ObdeRix.ModalPages
         ledgerstwo Ledgerstwo = new ledgerstwo();
         private string marketid;
         private string naration;
-        public string markitid
+        public string MarketId
         {
             set
             {
@@ -31,7 +31,7 @@ namespace ObdeRix.ModalPages
                 return marketid;
             }
         }
-        public string narationn
+        public string Naration
         {
             set
             {
@@ -50,10 +50,10 @@ namespace ObdeRix.ModalPages
             
             if (marketid!="0")
             {
-                List<ClientBet> gb = await api.GetClientBets(marketid);
-                foreach(ClientBet g in gb)
+                List<ClientBet> bets = await api.GetClientBets(marketid);
+                foreach(ClientBet bet in bets)
                 {
-                    Ledgerstwo.Ledgersdetail.Add(g);
+                    Ledgerstwo.Ledgersdetail.Add(bet);
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace ObdeRix.ModalPages
                 this.marketId
             };
 
-            var listfacebook = new List<object>();
+            var bookRows = new List<object>();
             try
             {
                 var lineList = await globals.api.lineMarketsPosition(markets);
@@ -42,10 +42,10 @@ namespace ObdeRix.ModalPages
                 {
                     foreach (var l in lineList[0].scoreLine)
                     {
-                        listfacebook.Add(new { score = l.score, position = globals.amountLocal(l.position) });
+                        bookRows.Add(new { score = l.score, position = globals.amountLocal(l.position) });
                     }
 
-                    lineBook.ItemsSource = listfacebook;
+                    lineBook.ItemsSource = bookRows;
                 }
             }
             catch (Exception exc)

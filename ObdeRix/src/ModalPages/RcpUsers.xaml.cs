@@ -30,9 +30,9 @@ namespace ObdeRix.ModalPages
         {
             try
             {
-                List<SHUsersList> shUserss = await globals.api.RCPUsers();
+                List<SHUsersList> shUsers = await globals.api.RCPUsers();
 
-                listUsers.ItemsSource = shUserss;
+                listUsers.ItemsSource = shUsers;
 
                 btnUsers.Text = "Refresh";
             }

@@ -149,10 +149,10 @@ namespace ObdeRix
             rugbyLeague.name = "Rugby League";
             eventsList.Add(rugbyLeague);
 
-            localEventwithID republic = new localEventwithID();
-            republic.id = 5;
-            republic.name = "Rugby Union";
-            eventsList.Add(republic);
+            localEventwithID rugbyUnion = new localEventwithID();
+            rugbyUnion.id = 5;
+            rugbyUnion.name = "Rugby Union";
+            eventsList.Add(rugbyUnion);
 
             localEventwithID snooker = new localEventwithID();
             snooker.id = 6422;
@@ -337,10 +337,10 @@ namespace ObdeRix
             rugbyLeague.name = "Rugby League";
             eventsList.Add(rugbyLeague);
 
-            localEventwithID republic = new localEventwithID();
-            republic.id = 5;
-            republic.name = "Rugby Union";
-            eventsList.Add(republic);
+            localEventwithID rugbyUnion = new localEventwithID();
+            rugbyUnion.id = 5;
+            rugbyUnion.name = "Rugby Union";
+            eventsList.Add(rugbyUnion);
 
             localEventwithID snooker = new localEventwithID();
             snooker.id = 6422;
@@ -522,10 +522,10 @@ namespace ObdeRix
             rugbyLeague.name = "Rugby League";
             eventsList.Add(rugbyLeague);
 
-            localEventwithID republic = new localEventwithID();
-            republic.id = 5;
-            republic.name = "Rugby Union";
-            eventsList.Add(republic);
+            localEventwithID rugbyUnion = new localEventwithID();
+            rugbyUnion.id = 5;
+            rugbyUnion.name = "Rugby Union";
+            eventsList.Add(rugbyUnion);
 
             localEventwithID snooker = new localEventwithID();
             snooker.id = 6422;
