@@ -52,7 +52,7 @@ namespace ObdeRix
             // need to disable slider for line market, only 1 increments needed
             if (globals.lineMarketIds != null && globals.lineMarketIds.Contains(marketId))
             {
-                stepperPrice.Increment = (double)1;
+                stepperPrice.Increment = 1;
                 stepperPrice.Maximum = 410;
                 stepperPrice.Minimum = 1;
                 stepperPrice.IsVisible = false;
@@ -128,35 +128,22 @@ namespace ObdeRix
                         decimal delta = newPriceValue - m_prevPriceValue;
                         if (delta == 0.01M)
                         {
-                            decimal xValue = _priceIncrements.GetHigherPriceValue(m_prevPriceValue);
-                            this.m_prevPriceValue = xValue;
-                            try
-                            {
-                                newPriceValue = m_prevPriceValue;
-                            }
-                            catch
-                            {
-
-                            }
+                            this.m_prevPriceValue = _priceIncrements.GetHigherPriceValue(m_prevPriceValue);
+                            newPriceValue = m_prevPriceValue;
                         }
                         else if (delta == -0.01M)
                         {
-                            decimal xValue = _priceIncrements.GetLowerPriceValue(m_prevPriceValue);
-
-                            this.m_prevPriceValue = xValue;
+                            this.m_prevPriceValue = _priceIncrements.GetLowerPriceValue(m_prevPriceValue);
                             newPriceValue = m_prevPriceValue;
                         }
                         else if (delta >= 0.01M)
                         {
-                            decimal xValue = _priceIncrements.GetValidPriceValue(newPriceValue, true);
-                            this.m_prevPriceValue = xValue;
+                            this.m_prevPriceValue = _priceIncrements.GetValidPriceValue(newPriceValue, true);
                             newPriceValue = m_prevPriceValue;
                         }
                         else
                         {
-                            decimal xValue = _priceIncrements.GetValidPriceValue(newPriceValue, false);
-
-                            this.m_prevPriceValue = xValue;
+                            this.m_prevPriceValue = _priceIncrements.GetValidPriceValue(newPriceValue, false);
                             newPriceValue = m_prevPriceValue;
                         }
                     }
@@ -257,7 +244,6 @@ namespace ObdeRix
 
         private async void PlaceOrderExch(List<PlaceInstruction> pI)
         {
-            var conv = new CurrencyConverter();
             int exchangeId = 1;
             ExchangePlaceInstruction placeOrderRequest = new ExchangePlaceInstruction();
             placeOrderRequest.originalbetsizewithoutbookshareapply = decimal.Zero;

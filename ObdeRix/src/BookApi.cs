@@ -257,8 +257,7 @@ namespace ObdeRix
                 var response = await client.GetAsync(clientRequest);
                 if (response.IsSuccessStatusCode)
                 {
-                    var resultString = string.Empty;
-                    resultString = response.Content.ReadAsStringAsync().Result;
+                    var resultString = response.Content.ReadAsStringAsync().Result;
                     wallet = JsonConvert.DeserializeObject<WalletInfo>(resultString);
                 }
             }
@@ -285,8 +284,7 @@ namespace ObdeRix
                 var response = await client.GetAsync(clientRequest);
                 if (response.IsSuccessStatusCode)
                 {
-                    var resultString = string.Empty;
-                    resultString = response.Content.ReadAsStringAsync().Result;
+                    var resultString = response.Content.ReadAsStringAsync().Result;
                     news = JsonConvert.DeserializeObject<Announcement>(resultString);
                 }
             }

@@ -90,7 +90,7 @@ namespace ObdeRix
 			string strResult = "0";
 			try
 			{
-				strResult = (Convert.ToDecimal(Amount) * (decimal)globals.BaseRate).ToString("###,###,###,###");
+				strResult = (Amount * globals.BaseRate).ToString("###,###,###,###");
 			}
 			catch
 			{

@@ -808,7 +808,7 @@ namespace ObdeRix
 
 		private void runnerBack_Clicked(object sender, EventArgs e)
 		{
-			var classId = (sender as Button).ClassId.ToString();
+			var classId = (sender as Button).ClassId;
 			var classIds = classId.Split('-');
 			var mId = classIds[0];
 			var rId = Convert.ToInt64(classIds[1]);
@@ -817,7 +817,7 @@ namespace ObdeRix
 
 		private void runnerLay_Clicked(object sender, EventArgs e)
 		{
-			var classId = (sender as Button).ClassId.ToString();
+			var classId = (sender as Button).ClassId;
 			var classIds = classId.Split('-');
 			var mId = classIds[0];
 			var rId = Convert.ToInt64(classIds[1]);
@@ -1013,7 +1013,7 @@ namespace ObdeRix
 				var markets = new List<string>();
 				foreach (var lineMarket in lineMarkets)
 				{
-					if (lineMarket.marketStatus != "CLOSED")
+					if (lineMarket.marketStatus != MarketStatus.CLOSED.ToString())
 					{
 						markets.Add(lineMarket.id);
 					}
@@ -1096,7 +1096,7 @@ namespace ObdeRix
 
 						var runner = book.runners[0];
 
-						if(book.marketStatus == "CLOSED")
+						if(book.marketStatus == MarketStatus.CLOSED.ToString())
 						{
 							break;
 						}
@@ -1394,7 +1394,7 @@ namespace ObdeRix
 
 		async private void btnShowBook_Clicked(object sender, EventArgs e)
 		{
-			var pg = new ModalPages.LineBook((sender as Button).ClassId.ToString());
+			var pg = new ModalPages.LineBook((sender as Button).ClassId);
 			IsPageClosing = false;
 			await Navigation.PushModalAsync(pg);
 			IsPageClosing = true;
@@ -1672,10 +1672,10 @@ namespace ObdeRix
 
 		private async void CancelButton_Clicked(object sender, EventArgs e)
 		{
-			var classid = (sender as Button).ClassId.ToString();
+			var classid = (sender as Button).ClassId;
 			var classids = classid.Split('-');
 			var marketId = classids[0];
-			var betId = Convert.ToString(classids[1]);
+			var betId = classids[1];
 			if (!string.IsNullOrEmpty(betId))
 			{
 				var instruct = getCancelIns(betId);

@@ -69,7 +69,6 @@ namespace ObdeRix
             var oldplayer = myvideo.MediaPlayer;
             var oldlibvlc = _libvlc;
             myvideo.MediaPlayer = null;
-            myvideo.MediaPlayer = null;
             _libvlc = null;
 
             var _ = Task.Run(() =>

@@ -47,7 +47,7 @@ namespace ObdeRix.Droid
                     globals.IsDubai = true;
                 }
             }
-            catch (Exception ex) { var m = ex.Message; }
+            catch (Exception) { }
         }
 
         private void getDeviceInfo() {

@@ -145,15 +145,15 @@ namespace ObdeRix.ModalPages
                 _runnerControls.Add(runnerControl);
                 //Label MarketName
                 Label marketLabel = CreateMarketLabel(m.MarketId, m.Event.Name);
-                grid.Children.Add(marketLabel, 0, (int)(index));
+                grid.Children.Add(marketLabel, 0, index);
                 Grid.SetColumnSpan(marketLabel, 7);
 
-                grid.Children.Add(createRunnerView(1, Side.BACK), 1, (int)(index + 1));
-                grid.Children.Add(createRunnerView(1, Side.LAY), 2, (int)(index + 1));
-                grid.Children.Add(createRunnerView(3, Side.BACK), 3, (int)(index + 1));
-                grid.Children.Add(createRunnerView(3, Side.LAY), 4, (int)(index + 1));
-                grid.Children.Add(createRunnerView(2, Side.BACK), 5, (int)(index + 1));
-                grid.Children.Add(createRunnerView(2, Side.LAY), 6, (int)(index + 1));
+                grid.Children.Add(createRunnerView(1, Side.BACK), 1, index + 1);
+                grid.Children.Add(createRunnerView(1, Side.LAY), 2, index + 1);
+                grid.Children.Add(createRunnerView(3, Side.BACK), 3, index + 1);
+                grid.Children.Add(createRunnerView(3, Side.LAY), 4, index + 1);
+                grid.Children.Add(createRunnerView(2, Side.BACK), 5, index + 1);
+                grid.Children.Add(createRunnerView(2, Side.LAY), 6, index + 1);
 
             }
 
@@ -227,7 +227,7 @@ namespace ObdeRix.ModalPages
         {
             foreach (var book in MarketBooks)
             {
-                var runnerControl = _runnerControls.Find(x => x.MarketId.ToString() == book.MarketId);
+                var runnerControl = _runnerControls.Find(x => x.MarketId == book.MarketId);
                 if (runnerControl == null)
                     continue;
                 try
@@ -274,7 +274,7 @@ namespace ObdeRix.ModalPages
 
         async void RunnerName_Clicked(object sender, EventArgs e)
         {
-            string MarketId = (sender as Button).ClassId.ToString();
+            string MarketId = (sender as Button).ClassId;
             await Navigation.PushAsync(new MarketPage(MarketId, "0"));
         }
 
@@ -501,8 +501,7 @@ namespace ObdeRix.ModalPages
 
         Button createPriceCtrl(int index, Side side)
         {
-            MarketRunnerControl runnerControl = null;
-            runnerControl = _runnerControls[_runnerControls.Count - 1];
+            var runnerControl = _runnerControls[_runnerControls.Count - 1];
 
             var priceCtrl = new SmallButton
             {

@@ -26,7 +26,7 @@ namespace ObdeRix.ModalPages
         {
             var button = (sender as Button);
 
-            string ChannelId = button.ClassId.ToString();
+            string ChannelId = button.ClassId;
 
             PlayVideo(ChannelId);
         }
